@@ -41,7 +41,8 @@ namespace HighriseSchedulerAPI.Models.SchedulerJob
             var content = new StringContent(param, Encoding.UTF8, "application/json");
             // Blocks on the async call with .Result, so an HTTP or timeout failure surfaces here
             // as an AggregateException thrown to the caller.
-            var response =  client.PostAsync("https://fcm.googleapis.com/fcm/send", content).Result;
+            // FCM_SEND_URL, when set, replaces the address.
+            var response =  client.PostAsync(Environment.GetEnvironmentVariable("FCM_SEND_URL") ?? "https://fcm.googleapis.com/fcm/send", content).Result;
             if (response.IsSuccessStatusCode)
             {
                 string strres = (response.Content.ReadAsStringAsync()).Result;
