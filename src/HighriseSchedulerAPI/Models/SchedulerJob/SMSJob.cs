@@ -89,8 +89,7 @@ namespace HighriseSchedulerAPI.Models.SchedulerJob
                 {
                     SMSetnity.Parameters = SMSetnity.Parameters.Replace("#to", SMSetnity.Alert_To.ToString().Trim()).Replace("#message", SMSetnity.Message).Replace("#GUID", SMSetnity.GUID.ToString()).Replace("#templateid", SMSetnity.SMSTemplate_Id.ToString()).Replace("#GUID", SMSetnity.GUID.ToString());
                     urlQueryString = SMSetnity.URL + "?" + SMSetnity.Parameters;
-                    // This logs getResponse, which is still empty at this point, not the URL.
-                    LoggerAsync.GetInstance.LogAsync(LogType.Info, "------SendSMS  urlQueryString------- " + getResponse).ConfigureAwait(false);
+                    LoggerAsync.GetInstance.LogAsync(LogType.Info, "------SendSMS  urlQueryString------- " + urlQueryString).ConfigureAwait(false);
                     getResponse = MakeWebRequest(urlQueryString);
                     LoggerAsync.GetInstance.LogAsync(LogType.Info, "------SendSMS  webResponse------- " + getResponse).ConfigureAwait(false);
                     if (getResponse.Contains("MessageSent") || getResponse.Contains("success") || getResponse.Contains("SUBMIT_ACCEPTED"))
