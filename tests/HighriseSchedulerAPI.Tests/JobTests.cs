@@ -4,26 +4,15 @@ using HighriseWinSchedulerAPI.Models.Entity;
 using Newtonsoft.Json.Linq;
 using System;
 using System.IO;
-using System.Threading;
 using Xunit;
 
 namespace HighriseSchedulerAPI.Tests
 {
     public class JobTests
     {
-        // The jobs do not await their log writes, so the test waits a while for the line.
         private static bool Logged(string text)
         {
-            for (int i = 0; i < 50; i++)
-            {
-                string path = Path.Combine(AppContext.BaseDirectory, "Logs", DateTime.Now.ToString("yyyy-MM-dd") + ".log");
-                if (File.Exists(path) && File.ReadAllText(path).Contains(text))
-                {
-                    return true;
-                }
-                Thread.Sleep(100);
-            }
-            return false;
+            return File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Logs", DateTime.Now.ToString("yyyy-MM-dd") + ".log")).Contains(text);
         }
 
         [Fact]

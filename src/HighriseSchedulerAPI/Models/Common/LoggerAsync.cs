@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Threading;
 using System.Threading.Tasks;
 
 namespace HighriseWinSchedulerAPI.Models.Common
@@ -11,13 +10,14 @@ namespace HighriseWinSchedulerAPI.Models.Common
     }
 
     /// <summary>
-    /// Appends timestamped lines to Logs/yyyy-MM-dd.log under the application's folder. Callers
-    /// need not await LogAsync; writes are taken one at a time.
+    /// Appends timestamped lines to Logs/yyyy-MM-dd.log under the application's folder. The jobs
+    /// do not await LogAsync, so the line is written before it returns (nothing is lost when the
+    /// process ends right after a send) and a lock keeps two writes from colliding.
     /// </summary>
     public sealed class LoggerAsync
     {
         private static readonly LoggerAsync instance = new LoggerAsync();
-        private readonly SemaphoreSlim writeLock = new SemaphoreSlim(1, 1);
+        private readonly object writeLock = new object();
 
         private LoggerAsync()
         {
@@ -25,21 +25,16 @@ namespace HighriseWinSchedulerAPI.Models.Common
 
         public static LoggerAsync GetInstance => instance;
 
-        public async Task LogAsync(LogType type, string message)
+        public Task LogAsync(LogType type, string message)
         {
             DateTime now = DateTime.Now;
             string folder = Path.Combine(AppContext.BaseDirectory, "Logs");
-            string line = now.ToString("yyyy-MM-dd HH:mm:ss.fff") + " [" + type + "] " + message + Environment.NewLine;
-            await writeLock.WaitAsync().ConfigureAwait(false);
-            try
+            lock (writeLock)
             {
                 Directory.CreateDirectory(folder);
-                await File.AppendAllTextAsync(Path.Combine(folder, now.ToString("yyyy-MM-dd") + ".log"), line).ConfigureAwait(false);
+                File.AppendAllText(Path.Combine(folder, now.ToString("yyyy-MM-dd") + ".log"), now.ToString("yyyy-MM-dd HH:mm:ss.fff") + " [" + type + "] " + message + Environment.NewLine);
             }
-            finally
-            {
-                writeLock.Release();
-            }
+            return Task.CompletedTask;
         }
     }
 }
