@@ -39,26 +39,27 @@ namespace HighriseSchedulerAPI.Tests
         public void QueryStringGatewayGetsPlaceholdersFilledIn(string remark, string logText)
         {
             using var gateway = new Gateway { Reply = "MessageSent 42\nsecond line" };
-            var alert = new PendingAlert { Remark = remark, URL = gateway.Url + "sms", Parameters = "to=#to&message=#message&id=#GUID&t=#templateid", Alert_To = " 9800 ", Message = "Hi", GUID = Guid.NewGuid(), SMSTemplate_Id = "7" };
+            var alert = new PendingAlert { Remark = remark, URL = gateway.Url + "sms", Parameters = "to=#to&message=#message&id=#GUID&t=#templateid", Alert_To = " 9800 ", Message = "Hi & #1=x", GUID = Guid.NewGuid(), SMSTemplate_Id = "7" };
 
             BaseResponse response = SMSJob.SendSMS(alert);
 
             Assert.True(response.IsSuccess);
             Assert.Equal("POST", gateway.Request.HttpMethod);
-            Assert.Equal("?to=9800&message=Hi&id=" + alert.GUID + "&t=7", gateway.Request.Url.Query);
+            Assert.Equal("?to=9800&message=Hi+%26+%231%3Dx&id=" + alert.GUID + "&t=7", gateway.Request.Url.Query);
+            Assert.Equal("Hi & #1=x", gateway.Request.QueryString["message"]);
             Assert.True(Logged(logText + gateway.Url + "sms" + gateway.Request.Url.Query));
         }
 
         [Fact]
         public void SmsFailuresGiveTheReasonAsClientMessage()
         {
-            using var gateway = new Gateway { Reply = "ERR invalid number\nsecond line" };
+            using var gateway = new Gateway { Reply = "ERR unsuccessful, invalid number\nsecond line" };
             var queryAlert = new PendingAlert { Remark = "thridParty", URL = gateway.Url, Parameters = "to=#to", Alert_To = "1", SMSTemplate_Id = "7" };
             var jsonAlert = new PendingAlert { Remark = "json", URL = gateway.Url, Parameters = "apikey=K&sender=S", Alert_To = "1", Message = "m" };
 
             BaseResponse noMarker = SMSJob.SendSMS(queryAlert);
             Assert.False(noMarker.IsSuccess);
-            Assert.Equal("ERR invalid number", noMarker.ClientMessage);
+            Assert.Equal("ERR unsuccessful, invalid number", noMarker.ClientMessage);
 
             gateway.Status = 500;
             foreach (PendingAlert alert in new[] { queryAlert, jsonAlert })

@@ -4,6 +4,7 @@ using HighriseWinSchedulerAPI.Models.Entity;
 using System;
 using System.Net;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.IO;
 using Newtonsoft.Json;
 
@@ -50,10 +51,9 @@ namespace HighriseSchedulerAPI.Models.SchedulerJob
 
                     LoggerAsync.GetInstance.LogAsync(LogType.Info, "------SendSMS json webResponse------- " + getResponse).ConfigureAwait(false);
 
-                    // Success is a substring match on the gateway text, so any reply containing
-                    // one of these markers counts, including an error text that happens to contain
-                    // "success".
-                    if (getResponse.Contains("MessageSent") || getResponse.Contains("success") || getResponse.Contains("SUBMIT_ACCEPTED"))
+                    // Success is a match on the gateway text: a reply containing one of these
+                    // markers counts, "success" only at the start of a word, so "unsuccessful" doesn't.
+                    if (getResponse.Contains("MessageSent") || Regex.IsMatch(getResponse, @"\bsuccess") || getResponse.Contains("SUBMIT_ACCEPTED"))
                     {
                         Responsedata.IsSuccess = true;
                     }
@@ -68,13 +68,13 @@ namespace HighriseSchedulerAPI.Models.SchedulerJob
                 {
                     // Fills the placeholders into Parameters and writes the result back onto the
                     // alert, so a second call with the same object finds no placeholders left. The
-                    // message is inserted without URL encoding.
-                    SMSetnity.Parameters = SMSetnity.Parameters.Replace("#to", SMSetnity.Alert_To.ToString().Trim()).Replace("#message", SMSetnity.Message).Replace("#GUID", SMSetnity.GUID.ToString()).Replace("#templateid", SMSetnity.SMSTemplate_Id.ToString()).Replace("#GUID", SMSetnity.GUID.ToString());
+                    // message is URL encoded, so its & # = characters stay in the message.
+                    SMSetnity.Parameters = SMSetnity.Parameters.Replace("#to", SMSetnity.Alert_To.ToString().Trim()).Replace("#message", WebUtility.UrlEncode(SMSetnity.Message)).Replace("#GUID", SMSetnity.GUID.ToString()).Replace("#templateid", SMSetnity.SMSTemplate_Id.ToString()).Replace("#GUID", SMSetnity.GUID.ToString());
                     urlQueryString = SMSetnity.URL + "?" + SMSetnity.Parameters;
                     LoggerAsync.GetInstance.LogAsync(LogType.Info, "------SendSMS thridParty urlQueryString------- " + urlQueryString).ConfigureAwait(false);
                     getResponse = MakeWebRequest(urlQueryString);
                     LoggerAsync.GetInstance.LogAsync(LogType.Info, "------SendSMS thridParty webResponse------- " + getResponse).ConfigureAwait(false);
-                    if (getResponse.Contains("MessageSent") || getResponse.Contains("success") || getResponse.Contains("SUBMIT_ACCEPTED"))
+                    if (getResponse.Contains("MessageSent") || Regex.IsMatch(getResponse, @"\bsuccess") || getResponse.Contains("SUBMIT_ACCEPTED"))
                     {
                         Responsedata.IsSuccess = true;
                     }
@@ -87,12 +87,12 @@ namespace HighriseSchedulerAPI.Models.SchedulerJob
                 }
                 else
                 {
-                    SMSetnity.Parameters = SMSetnity.Parameters.Replace("#to", SMSetnity.Alert_To.ToString().Trim()).Replace("#message", SMSetnity.Message).Replace("#GUID", SMSetnity.GUID.ToString()).Replace("#templateid", SMSetnity.SMSTemplate_Id.ToString()).Replace("#GUID", SMSetnity.GUID.ToString());
+                    SMSetnity.Parameters = SMSetnity.Parameters.Replace("#to", SMSetnity.Alert_To.ToString().Trim()).Replace("#message", WebUtility.UrlEncode(SMSetnity.Message)).Replace("#GUID", SMSetnity.GUID.ToString()).Replace("#templateid", SMSetnity.SMSTemplate_Id.ToString()).Replace("#GUID", SMSetnity.GUID.ToString());
                     urlQueryString = SMSetnity.URL + "?" + SMSetnity.Parameters;
                     LoggerAsync.GetInstance.LogAsync(LogType.Info, "------SendSMS  urlQueryString------- " + urlQueryString).ConfigureAwait(false);
                     getResponse = MakeWebRequest(urlQueryString);
                     LoggerAsync.GetInstance.LogAsync(LogType.Info, "------SendSMS  webResponse------- " + getResponse).ConfigureAwait(false);
-                    if (getResponse.Contains("MessageSent") || getResponse.Contains("success") || getResponse.Contains("SUBMIT_ACCEPTED"))
+                    if (getResponse.Contains("MessageSent") || Regex.IsMatch(getResponse, @"\bsuccess") || getResponse.Contains("SUBMIT_ACCEPTED"))
                     {
                         Responsedata.IsSuccess = true;
                     }
