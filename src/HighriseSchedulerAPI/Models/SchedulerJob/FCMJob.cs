@@ -21,7 +21,7 @@ namespace HighriseSchedulerAPI.Models.SchedulerJob
         {
             BaseResponse ResponseData = new BaseResponse();
 
-            HttpClient client = new HttpClient();
+            using HttpClient client = new HttpClient();
             client.Timeout = TimeSpan.FromMinutes(10);
             client.DefaultRequestHeaders.Accept.Clear();
 
@@ -42,7 +42,7 @@ namespace HighriseSchedulerAPI.Models.SchedulerJob
             // Blocks on the async call with .Result, so an HTTP or timeout failure surfaces here
             // as an AggregateException thrown to the caller.
             // FCM_SEND_URL, when set, replaces the address.
-            var response =  client.PostAsync(Environment.GetEnvironmentVariable("FCM_SEND_URL") ?? "https://fcm.googleapis.com/fcm/send", content).Result;
+            using var response =  client.PostAsync(Environment.GetEnvironmentVariable("FCM_SEND_URL") ?? "https://fcm.googleapis.com/fcm/send", content).Result;
             if (response.IsSuccessStatusCode)
             {
                 string strres = (response.Content.ReadAsStringAsync()).Result;
