@@ -43,8 +43,8 @@ namespace HighriseSchedulerAPI.Models.SchedulerJob
                     string[] queryStringsender = queryString[1].Split(stringSparatorssender, StringSplitOptions.None);
 
 
-                    string APIKey = queryStringApiKey[1].ToString().Trim();
-                    string sender = queryStringsender[1].ToString().Trim();
+                    string APIKey = queryStringApiKey[1].Trim();
+                    string sender = queryStringsender[1].Trim();
 
                     // The parsed sender is not passed on; Display_Name is sent as the sender id.
                     getResponse = MakeWebRequestJSON(SMSetnity.URL, APIKey, SMSetnity.Alert_To, SMSetnity.Message, SMSetnity.Display_Name);
@@ -69,7 +69,7 @@ namespace HighriseSchedulerAPI.Models.SchedulerJob
                     // Fills the placeholders into Parameters and writes the result back onto the
                     // alert, so a second call with the same object finds no placeholders left. The
                     // message is URL encoded, so its & # = characters stay in the message.
-                    SMSetnity.Parameters = SMSetnity.Parameters.Replace("#to", SMSetnity.Alert_To.ToString().Trim()).Replace("#message", WebUtility.UrlEncode(SMSetnity.Message)).Replace("#GUID", SMSetnity.GUID.ToString()).Replace("#templateid", SMSetnity.SMSTemplate_Id.ToString()).Replace("#GUID", SMSetnity.GUID.ToString());
+                    SMSetnity.Parameters = SMSetnity.Parameters.Replace("#to", SMSetnity.Alert_To.Trim()).Replace("#message", WebUtility.UrlEncode(SMSetnity.Message)).Replace("#GUID", SMSetnity.GUID.ToString()).Replace("#templateid", SMSetnity.SMSTemplate_Id.ToString());
                     urlQueryString = SMSetnity.URL + "?" + SMSetnity.Parameters;
                     LoggerAsync.GetInstance.LogAsync(LogType.Info, "------SendSMS thridParty urlQueryString------- " + urlQueryString).ConfigureAwait(false);
                     getResponse = MakeWebRequest(urlQueryString);
@@ -87,7 +87,7 @@ namespace HighriseSchedulerAPI.Models.SchedulerJob
                 }
                 else
                 {
-                    SMSetnity.Parameters = SMSetnity.Parameters.Replace("#to", SMSetnity.Alert_To.ToString().Trim()).Replace("#message", WebUtility.UrlEncode(SMSetnity.Message)).Replace("#GUID", SMSetnity.GUID.ToString()).Replace("#templateid", SMSetnity.SMSTemplate_Id.ToString()).Replace("#GUID", SMSetnity.GUID.ToString());
+                    SMSetnity.Parameters = SMSetnity.Parameters.Replace("#to", SMSetnity.Alert_To.Trim()).Replace("#message", WebUtility.UrlEncode(SMSetnity.Message)).Replace("#GUID", SMSetnity.GUID.ToString()).Replace("#templateid", SMSetnity.SMSTemplate_Id.ToString());
                     urlQueryString = SMSetnity.URL + "?" + SMSetnity.Parameters;
                     LoggerAsync.GetInstance.LogAsync(LogType.Info, "------SendSMS  urlQueryString------- " + urlQueryString).ConfigureAwait(false);
                     getResponse = MakeWebRequest(urlQueryString);
@@ -106,9 +106,9 @@ namespace HighriseSchedulerAPI.Models.SchedulerJob
             }
             catch (Exception ex)
             {
-                LoggerAsync.GetInstance.LogAsync(LogType.Info, "------SendSMS Exception Message------- " + ex.Message.ToString()).ConfigureAwait(false);
+                LoggerAsync.GetInstance.LogAsync(LogType.Info, "------SendSMS Exception Message------- " + ex.Message).ConfigureAwait(false);
                 Responsedata.IsSuccess = false;
-                Responsedata.ClientMessage = ex.Message.ToString();
+                Responsedata.ClientMessage = ex.Message;
             }
 
             return Responsedata;
@@ -140,7 +140,7 @@ namespace HighriseSchedulerAPI.Models.SchedulerJob
             }
             catch (Exception ex)
             {
-                result = ex.Message.ToString();
+                result = ex.Message;
             }
            
             return result;
@@ -166,7 +166,7 @@ namespace HighriseSchedulerAPI.Models.SchedulerJob
         /// </summary>
         public static string MakeWebRequest(string strURL)
         {
-            string PeadingSMS = "";
+            string result = "";
             string Param = "";
             StreamWriter requestWriter = null;
 
@@ -185,12 +185,12 @@ namespace HighriseSchedulerAPI.Models.SchedulerJob
             // Read response from server            
             StreamReader reader = new StreamReader(response.GetResponseStream());
             // Read the content.             
-            PeadingSMS = reader.ReadLine();
+            result = reader.ReadLine();
             // A reply with no content gives ReadLine a null, which the caller's Contains call
             // turns into an exception.
             reader.Close();
 
-            return PeadingSMS;
+            return result;
         }
         #endregion
     }
