@@ -26,11 +26,11 @@ namespace HighriseSchedulerAPI.Models.SchedulerJob
             client.DefaultRequestHeaders.Accept.Clear();
 
             FCMEntity fcmEntity = new FCMEntity();
-            Notification no = new Notification();
-            no.title = _PendingAlert.Message;
-            no.body = _PendingAlert.Message;
+            Notification notification = new Notification();
+            notification.title = _PendingAlert.Message;
+            notification.body = _PendingAlert.Message;
 
-            fcmEntity.notification = no;
+            fcmEntity.notification = notification;
             fcmEntity.to = _PendingAlert.Alert_To;
             // The header value is sent exactly as written here; the key is not read from the alert
             // or from configuration.
@@ -64,8 +64,8 @@ namespace HighriseSchedulerAPI.Models.SchedulerJob
             }
 
             return ResponseData;
-
-            #endregion Function defination
         }
+
+        #endregion Function defination
     }
 }
