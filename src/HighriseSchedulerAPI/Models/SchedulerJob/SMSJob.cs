@@ -51,9 +51,7 @@ namespace HighriseSchedulerAPI.Models.SchedulerJob
 
                     LoggerAsync.GetInstance.LogAsync(LogType.Info, "------SendSMS json webResponse------- " + getResponse).ConfigureAwait(false);
 
-                    // Success is a match on the gateway text: a reply containing one of these
-                    // markers counts, "success" only at the start of a word, so "unsuccessful" doesn't.
-                    if (getResponse.Contains("MessageSent") || Regex.IsMatch(getResponse, @"\bsuccess") || getResponse.Contains("SUBMIT_ACCEPTED"))
+                    if (IsSent(getResponse))
                     {
                         Responsedata.IsSuccess = true;
                     }
@@ -74,7 +72,7 @@ namespace HighriseSchedulerAPI.Models.SchedulerJob
                     LoggerAsync.GetInstance.LogAsync(LogType.Info, "------SendSMS thridParty urlQueryString------- " + urlQueryString).ConfigureAwait(false);
                     getResponse = MakeWebRequest(urlQueryString);
                     LoggerAsync.GetInstance.LogAsync(LogType.Info, "------SendSMS thridParty webResponse------- " + getResponse).ConfigureAwait(false);
-                    if (getResponse.Contains("MessageSent") || Regex.IsMatch(getResponse, @"\bsuccess") || getResponse.Contains("SUBMIT_ACCEPTED"))
+                    if (IsSent(getResponse))
                     {
                         Responsedata.IsSuccess = true;
                     }
@@ -92,7 +90,7 @@ namespace HighriseSchedulerAPI.Models.SchedulerJob
                     LoggerAsync.GetInstance.LogAsync(LogType.Info, "------SendSMS  urlQueryString------- " + urlQueryString).ConfigureAwait(false);
                     getResponse = MakeWebRequest(urlQueryString);
                     LoggerAsync.GetInstance.LogAsync(LogType.Info, "------SendSMS  webResponse------- " + getResponse).ConfigureAwait(false);
-                    if (getResponse.Contains("MessageSent") || Regex.IsMatch(getResponse, @"\bsuccess") || getResponse.Contains("SUBMIT_ACCEPTED"))
+                    if (IsSent(getResponse))
                     {
                         Responsedata.IsSuccess = true;
                     }
@@ -116,6 +114,15 @@ namespace HighriseSchedulerAPI.Models.SchedulerJob
         #endregion Function defination
 
         #region private method
+
+        /// <summary>
+        /// Success is a match on the gateway text: a reply containing one of these markers counts,
+        /// "success" only at the start of a word, so "unsuccessful" doesn't.
+        /// </summary>
+        private static bool IsSent(string getResponse)
+        {
+            return getResponse.Contains("MessageSent") || Regex.IsMatch(getResponse, @"\bsuccess") || getResponse.Contains("SUBMIT_ACCEPTED");
+        }
 
         /// <summary>
         /// Returns the gateway reply, or the exception message on failure, so callers treat both as
